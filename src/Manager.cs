@@ -361,7 +361,7 @@ public class Manager : MonoBehaviour
         }
         // In single-player the clock runs only after the first tap; in versus mode it runs from
         // the start. Each frame the remaining time and current limit are sent to the opponent.
-        if ((startTimer && MenuPanel.instance.mode == MenuPanel.Mode.Recite)
+        if ((startTimer && MenuPanel.instance.mode == MenuPanel.Mode.Survival)
             || MenuPanel.instance.mode == MenuPanel.Mode.Battle)
         {
             timer -= Time.deltaTime;
@@ -373,7 +373,7 @@ public class Manager : MonoBehaviour
                 Miss();
             }
             MenuPanel.instance.gamePanel.UpdateSliderLeft(timer, reflectTimeCur);
-            if (MenuPanel.instance.mode == MenuPanel.Mode.Recite)
+            if (MenuPanel.instance.mode == MenuPanel.Mode.Survival)
             {
                 MenuPanel.instance.gamePanel.UpdateSliderRight(timer, reflectTimeCur);
             }
@@ -740,7 +740,7 @@ public class Manager : MonoBehaviour
                 break;
             case "HelixJumpBallBtn":
                 string url = string.Empty;
-                if (MenuPanel.instance.tdsdk._channel == TDSDK._Channel.googlePlay)
+                if (MenuPanel.instance.tdsdk._channel == TDSDK._Channel.GooglePlay)
                 {
                     url = "https://store.example/android/jump-game";
                 }
@@ -752,7 +752,7 @@ public class Manager : MonoBehaviour
                 break;
             case "GalaxyEscapeBtn":
                 url = string.Empty;
-                if (MenuPanel.instance.tdsdk._channel == TDSDK._Channel.googlePlay)
+                if (MenuPanel.instance.tdsdk._channel == TDSDK._Channel.GooglePlay)
                 {
                     url = "https://store.example/android/escape-game";
                 }

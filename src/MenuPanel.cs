@@ -273,7 +273,7 @@ public class MenuPanel : MonoBehaviour
     {
         MusicManager.instance.PlayOneShot("clickBtn");
         string url = string.Empty;
-        if (tdsdk._channel == TDSDK._Channel.Google)
+        if (tdsdk._channel == TDSDK._Channel.GooglePlay)
         {
             url = URL.GooglePlay;
         }
