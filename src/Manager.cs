@@ -657,6 +657,8 @@ public class Manager : MonoBehaviour
         yield return new WaitForSeconds(time);
         menuBtn.SetActive(true);
         restartBtn.SetActive(true);
+        HelixJumpBallBtn.SetActive(true);
+        GalaxyEscapeBtn.SetActive(true);
         if (pause)
         {
             backBtn.SetActive(true);
