@@ -56,9 +56,12 @@ public sealed class Play : IDisposable
         Frames(0.5f);
     }
 
+    // Paced in real time where messages cross sockets.
+    public bool RealTime;
+
     public void Frames(float seconds)
     {
-        Host.Wait(seconds, false);
+        Host.Wait(seconds, RealTime);
     }
 
     public void Click(string path)
