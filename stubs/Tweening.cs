@@ -193,6 +193,15 @@ namespace DG.Tweening
             return t;
         }
 
+        internal static Tweener Float(Component target, float duration, Func<float> get, Action<float> set, float end)
+        {
+            return To(target, duration, () =>
+            {
+                float from = get();
+                return f => set(from + (end - from) * f);
+            });
+        }
+
         internal static Tweener Move(Transform t, float duration, bool local, Func<Vector3, Vector3> end)
         {
             return To(t, duration, () =>
@@ -258,11 +267,7 @@ namespace DG.Tweening
 
         public static Tweener DOScaleX(this Transform t, float endValue, float duration)
         {
-            return DOTween.To(t, duration, () =>
-            {
-                float from = t.localScale.x;
-                return f => t.localScale = new Vector3(from + (endValue - from) * f, t.localScale.y, t.localScale.z);
-            });
+            return DOTween.Float(t, duration, () => t.localScale.x, v => t.localScale = new Vector3(v, t.localScale.y, t.localScale.z), endValue);
         }
 
         // Random offsets around the start, fading out, back at the start at the end.
@@ -293,11 +298,7 @@ namespace DG.Tweening
 
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
         {
-            return DOTween.To(target, duration, () =>
-            {
-                float from = target.fillAmount;
-                return f => target.fillAmount = from + (endValue - from) * f;
-            });
+            return DOTween.Float(target, duration, () => target.fillAmount, v => target.fillAmount = v, endValue);
         }
 
         public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
@@ -312,11 +313,7 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration)
         {
-            return DOTween.To(target, duration, () =>
-            {
-                float from = target.alpha;
-                return f => target.alpha = from + (endValue - from) * f;
-            });
+            return DOTween.Float(target, duration, () => target.alpha, v => target.alpha = v, endValue);
         }
 
         // Kills every tween of the target; returns how many.

@@ -134,6 +134,7 @@ public class RoundTests
         {
             play.UntilGame();
             var guides = new System.Collections.Generic.List<string>();
+            var symbols = new System.Collections.Generic.List<string>();
             const string guide = "Canvas/gamePanel/guidePanel";
             while (guides.Count < 4 || play.Active(guide))
             {
@@ -152,9 +153,12 @@ public class RoundTests
                 Assert.Equal(play.Symbol == "Forbid" ? Play.Lanes.Where(l => l != play.Last.tag) : new[] { play.Symbol }, tappable);
                 play.TapLane(play.RightLane);
                 Assert.InRange(guides.Count, 1, 4);
+                symbols.Add(play.Score + ":" + play.Last.GetChild(1).name);
             }
             Assert.Equal(new[] { "0:Tap the ", "10:New symb", "15:A forbid", "20:Well don" }, guides);
             Assert.Equal(20, play.Score);
+            Assert.Contains(symbols, s => s.StartsWith("1") && (s.Contains(":arrow") || s.Contains(":word")));
+            Assert.DoesNotContain(symbols, s => s.Contains(":arrow") && int.Parse(s.Split(':')[0]) <= 10);
             play.Click("Canvas/gamePanel/guideBtn");
             Assert.True(play.Active("Canvas/gamePanel/itemPanel"));
             play.Click("Canvas/gamePanel/itemPanel/continueBtn/forwardImage");
