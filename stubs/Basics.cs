@@ -214,7 +214,6 @@ namespace UnityEngine
     {
         public Color color = Color.white;
         public int sortingOrder;
-        public Sprite sprite;
     }
 
     public class CanvasGroup : Component

@@ -209,7 +209,7 @@ namespace UnityEngine
             set { SetParent(value); }
         }
 
-        public Transform root
+        internal Transform root
         {
             get { return _parent == null ? this : _parent.root; }
         }
@@ -243,7 +243,7 @@ namespace UnityEngine
             set { localPosition = _parent == null ? value : value - _parent.position; }
         }
 
-        public Vector3 lossyScale
+        internal Vector3 lossyScale
         {
             get { return _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale); }
         }

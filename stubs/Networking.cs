@@ -64,7 +64,6 @@ namespace UnityEngine.Networking
 
     public class NetworkMessage
     {
-        public short msgType;
         public NetworkConnection conn;
         public NetworkReader reader;
 
@@ -123,7 +122,7 @@ namespace UnityEngine.Networking
             NetworkMessageDelegate handler;
             if ((!closed || type == MsgType.Disconnect) && handlers.TryGetValue(type, out handler))
             {
-                handler(new NetworkMessage { msgType = type, conn = this, reader = reader });
+                handler(new NetworkMessage { conn = this, reader = reader });
             }
         }
 
@@ -323,7 +322,7 @@ namespace UnityEngine.Networking
             NetworkMessageDelegate handler;
             if (!shutdown && handlers.TryGetValue(type, out handler))
             {
-                handler(new NetworkMessage { msgType = type, conn = connection });
+                handler(new NetworkMessage { conn = connection });
             }
         }
 
