@@ -314,14 +314,6 @@ namespace UnityEngine
         }
     }
 
-    public static class Debug
-    {
-        public static void Log(object message)
-        {
-            Engine.Log("[log] " + message);
-        }
-    }
-
     public struct NetworkPlayer
     {
         public string ipAddress;
