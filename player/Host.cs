@@ -88,13 +88,14 @@ public static class Host
     {
         var lines = new StringBuilder();
         var roots = new List<GameObject>();
+        GameObject found = string.IsNullOrEmpty(path) ? null : Engine.Find(path);
         if (string.IsNullOrEmpty(path))
         {
             roots.AddRange(Engine.Roots);
         }
-        else if (Engine.Find(path) != null)
+        else if (found != null)
         {
-            roots.Add(Engine.Find(path));
+            roots.Add(found);
         }
         else
         {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -44,6 +45,17 @@ public sealed class Play : IDisposable
     public string Log
     {
         get { return output.ToString(); }
+    }
+
+    // The printed lines, and how many of them read exactly so.
+    public string[] Lines
+    {
+        get { return Log.Replace("\r", "").Split('\n'); }
+    }
+
+    public int Count(string line)
+    {
+        return Lines.Count(l => l == line);
     }
 
     // Runs frames until the Game scene has replaced the splash.

@@ -33,11 +33,6 @@ public class RoundTests
         }
     }
 
-    static int Count(Play play, string line)
-    {
-        return play.Log.Replace("\r", "").Split('\n').Count(l => l == line);
-    }
-
     [Fact]
     public void PauseSlidesTheBoardAwayAndBackOrReturnsToTheMenu()
     {
@@ -47,9 +42,9 @@ public class RoundTests
             play.Pass(2);
             Transform tile = play.TileAt(play.RightLane);
             play.Click("Canvas/gamePanel/pauseBtn");
-            int clicks = Count(play, "[sound] clickBtn");
+            int clicks = play.Count("[sound] clickBtn");
             play.Click("Canvas/gamePanel/pauseBtn");
-            Assert.Equal(clicks, Count(play, "[sound] clickBtn"));
+            Assert.Equal(clicks, play.Count("[sound] clickBtn"));
             play.Frames(0.6f);
             Assert.Equal(Play.TapLine + 31, tile.position.y, 3);
             Assert.Equal("backBtn", play.TileAt("Right").name);
@@ -79,9 +74,9 @@ public class RoundTests
             play.TapLane(play.WrongLane, 2.2f);
             play.Click("Canvas/gamePanel/relivePanel/refuseBtn");
             play.Frames(0.6f);
-            int clicks = Count(play, "[sound] clickBtn");
+            int clicks = play.Count("[sound] clickBtn");
             play.Click("Canvas/gamePanel/pauseBtn");
-            Assert.Equal(clicks, Count(play, "[sound] clickBtn"));
+            Assert.Equal(clicks, play.Count("[sound] clickBtn"));
             Assert.Equal("restartBtn", play.TileAt("Right").name);
             Host.Tap(-4, -5);
             Assert.Contains("[url] https://store.example/android/jump-game", play.Log);

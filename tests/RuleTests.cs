@@ -7,7 +7,7 @@ public class RuleTests
 {
     static string[] Sounds(Play play)
     {
-        return play.Log.Replace("\r", "").Split('\n').Where(l => l.StartsWith("[sound] ")).Select(l => l.Substring(8)).ToArray();
+        return play.Lines.Where(l => l.StartsWith("[sound] ")).Select(l => l.Substring(8)).ToArray();
     }
 
     [Fact]

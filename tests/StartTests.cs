@@ -85,9 +85,9 @@ public class StartTests
             Assert.Equal("c_logo", play.Get<Image>("Canvas/menuPanel/logo").sprite.name);
             Assert.Equal(0, PlayerPrefs.GetInt("language"));
             Assert.True(play.Find(bar + "/chineseBtn/tick").activeSelf);
-            int clicks = play.Log.Split('\n').Count(l => l == "[sound] clickBtn");
+            int clicks = play.Count("[sound] clickBtn");
             play.Click(bar + "/chineseBtn");
-            Assert.Equal(clicks, play.Log.Split('\n').Count(l => l == "[sound] clickBtn"));
+            Assert.Equal(clicks, play.Count("[sound] clickBtn"));
 
             play.Click("Canvas/menuPanel/setBtn");
             Assert.False(play.Active(bar));
