@@ -604,6 +604,7 @@ public class Manager : MonoBehaviour
         MenuPanel.instance.gamePanel.relivePanel.gameObject.SetActive(false);
         yield return new WaitForSeconds(3f);
         isGetAdsRelive = true;
+        timer = reflectTimeCur;
         curClickItemBgSpriteTweener.Rewind();
         lastClickItemBgSpriteTweener.Rewind();
         curClickItemBgTweener.Rewind();

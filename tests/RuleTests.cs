@@ -29,7 +29,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void ThirtiethPassTurnsRowsToColumnsAtTheTimeFloorAndRunningOutMisses()
+    public void ThirtiethPassTurnsRowsToColumnsAtTheTimeFloorAndRunningOutMissesUntilRevived()
     {
         using (var play = Play.Returning())
         {
@@ -48,6 +48,12 @@ public class RuleTests
             Assert.False(play.GameOver);
             play.Frames(0.2f);
             Assert.True(play.GameOver);
+            play.Frames(2);
+            Assert.True(play.Active("Canvas/gamePanel/relivePanel"));
+            play.Click("Canvas/gamePanel/relivePanel/reliveBtn");
+            play.Frames(3);
+            play.Pass(1);
+            Assert.Equal(31, play.Score);
         }
     }
 
