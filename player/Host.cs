@@ -150,7 +150,15 @@ public static class Host
             case "":
                 break;
             case "wait":
-                Wait(words.Length > 1 ? float.Parse(words[1], CultureInfo.InvariantCulture) : 1, realTime);
+                x = 1;
+                if (words.Length == 1 || float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
+                {
+                    Wait(x, realTime);
+                }
+                else
+                {
+                    reply = "usage: wait S";
+                }
                 break;
             case "click":
                 reply = words.Length > 1 ? Click(words[1]) : "usage: click PATH";

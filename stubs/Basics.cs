@@ -532,7 +532,7 @@ namespace UnityEngine
     public class AsyncOperation
     {
         internal string sceneName;
-        public float progress;
+        public float progress { get; internal set; }
         public bool allowSceneActivation = true;
     }
 }

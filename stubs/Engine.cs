@@ -206,7 +206,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value); }
         }
 
         internal Transform root
@@ -283,12 +282,11 @@ namespace UnityEngine
     {
         internal bool awoken, enableCalled, started;
 
-        public Coroutine StartCoroutine(IEnumerator routine)
+        public void StartCoroutine(IEnumerator routine)
         {
             Coroutine c = new Coroutine { owner = this, routine = routine };
             Engine.coroutines.Add(c);
             Engine.Step(c);
-            return c;
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
@@ -302,7 +300,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Coroutine
+    internal sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;

@@ -15,9 +15,9 @@ namespace UnityEngine.Networking
 
     public class MsgType
     {
-        public const short Connect = 32;
-        public const short Disconnect = 33;
-        public const short Error = 34;
+        public const short Connect = 1;
+        public const short Disconnect = 2;
+        public const short Error = 3;
     }
 
     public class MessageBase
@@ -65,7 +65,7 @@ namespace UnityEngine.Networking
     public class NetworkMessage
     {
         public NetworkConnection conn;
-        public NetworkReader reader;
+        internal NetworkReader reader;
 
         public T ReadMessage<T>() where T : MessageBase, new()
         {

@@ -7,8 +7,6 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
-
     public enum Ease
     {
         OutQuad,
@@ -33,8 +31,8 @@ namespace DG.Tweening
         int loops = 1;
         LoopType loopType;
         internal Ease ease = Ease.OutQuad;
-        bool autoKill = true, backwards, playing = true, killed;
-        public TweenCallback onComplete;
+        bool autoKill = true, backwards, playing = true;
+        public Action onComplete;
 
         public Tweener SetEase(Ease ease)
         {
@@ -57,25 +55,15 @@ namespace DG.Tweening
             return this;
         }
 
-        public Tweener OnComplete(TweenCallback action)
+        public Tweener OnComplete(Action action)
         {
             onComplete = action;
             return this;
         }
 
-        public void Kill(bool complete = false)
+        public void Kill(bool complete)
         {
-            if (killed)
-            {
-                return;
-            }
-            killed = true;
             DOTween.tweens.Remove(this);
-            if (complete)
-            {
-                Apply(1);
-                Complete();
-            }
         }
 
         // Back to the start value, paused.
@@ -133,7 +121,6 @@ namespace DG.Tweening
         {
             if (autoKill)
             {
-                killed = true;
                 DOTween.tweens.Remove(this);
             }
             if (onComplete != null)
@@ -241,12 +228,12 @@ namespace DG.Tweening
             return DOTween.Move(t, duration, false, from => endValue);
         }
 
-        public static Tweener DOMoveY(this Transform t, float endValue, float duration, bool snapping = false)
+        public static Tweener DOMoveY(this Transform t, float endValue, float duration)
         {
             return DOTween.Move(t, duration, false, from => new Vector3(from.x, endValue, from.z));
         }
 
-        public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveY(this Transform t, float endValue, float duration)
         {
             return DOTween.Move(t, duration, true, from => new Vector3(from.x, endValue, from.z));
         }
@@ -316,15 +303,10 @@ namespace DG.Tweening
             return DOTween.Float(target, duration, () => target.alpha, v => target.alpha = v, endValue);
         }
 
-        // Kills every tween of the target; returns how many.
-        public static int DOKill(this Component target, bool complete = false)
+        // Kills every tween of the target.
+        public static void DOKill(this Component target)
         {
-            List<Tweener> found = DOTween.tweens.FindAll(t => t.target == target);
-            foreach (Tweener t in found)
-            {
-                t.Kill(complete);
-            }
-            return found.Count;
+            DOTween.tweens.RemoveAll(t => t.target == target);
         }
     }
 }

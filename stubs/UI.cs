@@ -29,23 +29,19 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public class UIBehaviour : MonoBehaviour
+    // src/ opens this namespace and calls nothing in it; this keeps the namespace in being.
+    internal static class Placeholder
     {
     }
 }
 
 namespace UnityEngine.UI
 {
-    using UnityEngine.EventSystems;
     using UnityEngine.Events;
 
-    public class Graphic : UIBehaviour
+    public class Image : MonoBehaviour
     {
         public Color color = Color.white;
-    }
-
-    public class Image : Graphic
-    {
         public Sprite sprite;
         public float fillAmount = 1;
 
@@ -55,27 +51,19 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Text : Graphic
+    public class Text : MonoBehaviour
     {
         public string text = "";
         public Font font;
     }
 
-    public class Selectable : UIBehaviour
+    public class Button : MonoBehaviour
     {
         public bool interactable = true;
+        public UnityEvent onClick = new UnityEvent();
     }
 
-    public class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
-    }
-
-    public class InputField : Selectable
+    public class InputField : MonoBehaviour
     {
         public string text = "";
     }

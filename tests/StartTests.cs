@@ -34,9 +34,8 @@ public class StartTests
         using (var play = new Play())
         {
             play.UntilGame();
-            Color left = play.Get<Image>("Canvas/menuPanel/colorBar_top/leftColor").color;
             Assert.Equal(1, PlayerPrefs.GetInt("FirstTime"));
-            Assert.Equal(left.r, PlayerPrefs.GetFloat("left_r"));
+            Assert.Equal(Scenes.Schemes[0][0].r, PlayerPrefs.GetFloat("left_r"));
             Assert.Equal(1, PlayerPrefs.GetInt("music"));
             Assert.Equal(Application.systemLanguage == SystemLanguage.ChineseSimplified ? 0 : 1, PlayerPrefs.GetInt("language"));
             Assert.Equal(0, PlayerPrefs.GetInt("guide"));
