@@ -54,8 +54,8 @@ public class GamePanel : MonoBehaviour {
     //逻辑：初始化 --> 引导界面初始化
     public void OnEnable()
     {
-        // Survival leaves guideBtn as it was, so a Battle session disables it until something else
-        // re-enables it.
+        // Only Battle disables guideBtn, so every other mode enables it again.
+        guideBtn.interactable = true;
         if (MenuPanel.instance.mode == MenuPanel.Mode.Survival)
             pauseBtn.interactable = true;
         else if(MenuPanel.instance.mode == MenuPanel.Mode.Guide)

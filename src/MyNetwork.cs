@@ -268,7 +268,10 @@ public class MyNetwork : MonoBehaviour
         {
             NetworkClient.ShutdownAll();
             myClient = new NetworkClient();
-            IPserverList.Clear();
+            lock (IPserverList)
+            {
+                IPserverList.Clear();
+            }
         }
     }
 }

@@ -116,9 +116,12 @@ public class RoomPanel : MonoBehaviour
     {
         MusicManager.instance.PlayOneShot("clickBtn");
         // Clearing the seen-IP list lets already known hosts be reported again after their buttons
-        // are dropped.
-        MyNetwork.instance.IPserverList.Clear();
-        InitRoom();
+        // are dropped. Both clear under the receive thread's lock, so no room is heard in between.
+        lock (MyNetwork.instance.IPserverList)
+        {
+            MyNetwork.instance.IPserverList.Clear();
+            InitRoom();
+        }
         SendReceive.instance.mb_StopRecvUdpData();
         // Stop first, because start does nothing while receiving is already enabled.
         SendReceive.instance.mb_StartRecvUdpData();
@@ -132,7 +135,10 @@ public class RoomPanel : MonoBehaviour
         Server s;
         s.ip = serverIP;
         s.hostName = serverName;
-        servers.Add(s);
+        lock (servers)
+        {
+            servers.Add(s);
+        }
     }
 
     void OnBackClick()
@@ -155,13 +161,16 @@ public class RoomPanel : MonoBehaviour
     /// </summary>
     void SearchServer()
     {
-        for (int i = 0; i < servers.Count; i++)
+        lock (servers)
         {
-            if (!roomDict.ContainsKey(servers[i].ip))
+            for (int i = 0; i < servers.Count; i++)
             {
-                RoomTextBtn temp = Instantiate(roomText as GameObject, content).GetComponent<RoomTextBtn>();
-                temp.Des(servers[i].ip, servers[i].hostName, " 的房间");
-                roomDict.Add(servers[i].ip, temp);
+                if (!roomDict.ContainsKey(servers[i].ip))
+                {
+                    RoomTextBtn temp = Instantiate(roomText as GameObject, content).GetComponent<RoomTextBtn>();
+                    temp.Des(servers[i].ip, servers[i].hostName, " 的房间");
+                    roomDict.Add(servers[i].ip, temp);
+                }
             }
         }
     }
@@ -187,7 +196,10 @@ public class RoomPanel : MonoBehaviour
         {
             Destroy(content.GetChild(i).gameObject);
         }
-        servers.Clear();
+        lock (servers)
+        {
+            servers.Clear();
+        }
         roomDict.Clear();
     }
 

@@ -6,6 +6,7 @@ public class RoomTextBtn : MonoBehaviour
 {
     Button btn;
     public string ipServer;
+    bool matching;
 
     private void Awake()
     {
@@ -15,7 +16,7 @@ public class RoomTextBtn : MonoBehaviour
 
     /// <summary>
     /// With an IP, join that host. Without one, while the room panel is open, retry every 0.5 s
-    /// until Des supplies one.
+    /// until Des supplies one, with one retry loop however often it is clicked.
     /// </summary>
     void OnJoinRoomClick()
     {
@@ -23,8 +24,9 @@ public class RoomTextBtn : MonoBehaviour
         {
             MyNetwork.instance.SetupClient(ipServer);
         }
-        else if (MenuPanel.instance.roomPanel.gameObject.activeSelf)
+        else if (!matching && MenuPanel.instance.roomPanel.gameObject.activeSelf)
         {
+            matching = true;
             StartCoroutine(MatchServer());
         }
     }
@@ -38,6 +40,7 @@ public class RoomTextBtn : MonoBehaviour
     IEnumerator MatchServer()
     {
         yield return new WaitForSeconds(0.5f);
+        matching = false;
         OnJoinRoomClick();
     }
 }

@@ -125,17 +125,24 @@ public class SendReceive : MonoBehaviour
         // Built once per thread start, so the name is fixed for the whole broadcast.
         byte[] dgram = Encoding.UTF8.GetBytes(m_SendMsg + MenuPanel.instance.roomPanel.nameInput.text);
 
-        while (true)
+        // Closed in finally, since mb_StopSendUdpData aborts the thread mostly while it sleeps.
+        try
         {
-            udpSend.Send(dgram, dgram.Length, iep);
-            Thread.Sleep(500);
-
-            // Checked after each send and sleep, so a stop by flag alone takes up to 0.5 s.
-            if (!m_SendEnable)
+            while (true)
             {
-                udpSend.Close();
-                break;
+                udpSend.Send(dgram, dgram.Length, iep);
+                Thread.Sleep(500);
+
+                // Checked after each send and sleep, so a stop by flag alone takes up to 0.5 s.
+                if (!m_SendEnable)
+                {
+                    break;
+                }
             }
+        }
+        finally
+        {
+            udpSend.Close();
         }
     }
 
@@ -150,12 +157,15 @@ public class SendReceive : MonoBehaviour
             IPAddress ip = remoteIPEndPoint.Address;
             string msg = Encoding.UTF8.GetString(buf);
             // The first datagram from an IP fixes its room name. Later ones still reach
-            // m_UdpDataCome.
-            if (!MyNetwork.instance.IPserverList.Contains(ip.ToString()))
+            // m_UdpDataCome. The main thread clears the list under the same lock.
+            lock (MyNetwork.instance.IPserverList)
             {
-                MyNetwork.instance.IPserverList.Add(ip.ToString());
-                MenuPanel.instance.roomPanel.ServerInfo(remoteIPEndPoint.Address.ToString(), msg.Replace(m_SendMsg,string.Empty));
-                MyNetwork.instance.ShowMsg("ReciviceIP:" + ip.ToString());
+                if (!MyNetwork.instance.IPserverList.Contains(ip.ToString()))
+                {
+                    MyNetwork.instance.IPserverList.Add(ip.ToString());
+                    MenuPanel.instance.roomPanel.ServerInfo(remoteIPEndPoint.Address.ToString(), msg.Replace(m_SendMsg,string.Empty));
+                    MyNetwork.instance.ShowMsg("ReciviceIP:" + ip.ToString());
+                }
             }
 
             if (m_UdpDataCome != null)
@@ -183,8 +193,14 @@ public class SendReceive : MonoBehaviour
         // given.
         IPEndPoint iep = new IPEndPoint(IPAddress.Parse(ip), 1128);
         byte[] dgram = Encoding.UTF8.GetBytes(msg);
-        udpSend.Send(dgram, dgram.Length, iep);
-        udpSend.Close();
+        try
+        {
+            udpSend.Send(dgram, dgram.Length, iep);
+        }
+        finally
+        {
+            udpSend.Close();
+        }
     }
     #endregion
     void OnApplicationQuit()

@@ -85,6 +85,11 @@ public class NetworkTests
             Assert.True(play.Active("Canvas/menuPanel"));
             Assert.False(NetworkServer.active);
             Assert.False(NetworkClient.active);
+
+            // A later survival round gets its ? button back.
+            play.StartSurvival();
+            play.Click("Canvas/gamePanel/guideBtn");
+            Assert.True(play.Active("Canvas/gamePanel/itemPanel"));
         }
     }
 
