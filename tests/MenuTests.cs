@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 4 and 10: colour schemes and rating.
+// Colour schemes and rating.
 public class MenuTests
 {
     const string Panel = "Canvas/colorPanel";

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Jobs 11 and 15: LAN battle and the UDP calls, the other player played by the test.
+// LAN battle and the UDP calls, the other player played by the test.
 public class NetworkTests
 {
     const short UserMsg = 64;

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5 to 9 and 12: survival round, pause, end of round, revival, tutorial, interstitial ads.
+// Survival round, pause, end of round, revival, tutorial, interstitial ads.
 public class RoundTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 1, 2, 3, 13 and 14: splash, main menu, settings, analytics session and sounds.
+// Splash, main menu, settings, analytics session and sounds.
 public class StartTests
 {
     [Fact]
