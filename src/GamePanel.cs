@@ -142,7 +142,7 @@ public class GamePanel : MonoBehaviour {
     //游戏结束
     public void GameOver(string reslut)
     {
-        if (reslut == "Win")
+        if (reslut == FixMsg.Win)
             MusicManager.instance.PlayOneShot("win");
 
         MenuPanel.instance.manager.gameOver = true;

@@ -557,7 +557,7 @@ public class Manager : MonoBehaviour
     {
         if (MenuPanel.instance.mode == MenuPanel.Mode.Battle)
         {
-            MyNetwork.instance.ClientSend("GameOver");
+            MyNetwork.instance.ClientSend(FixMsg.GameOver);
             return;
         }
 
