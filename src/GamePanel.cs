@@ -201,8 +201,8 @@ public class GamePanel : MonoBehaviour {
         guidePanel.transform.localScale = Vector3.zero;
         guidePanel.transform.DOScale(new Vector3(1, 1, 1), 0.3f);
         guidePanel.SetActive(true);
-        // Guide steps start at languageArray index 11, so step 0 reads entry 11.
-        guideDes.text = MenuPanel.instance.languageArray[11 + step].ToString();
+        // Steps 1 to 4 read the guide texts at languageArray entries 12 to 15.
+        guideDes.text = MenuPanel.instance.languageArray[11 + step];
         // The text stores line breaks as a literal backslash and n, turned into real newlines
         // here.
         guideDes.text = guideDes.text.Replace("\\n", "\n");

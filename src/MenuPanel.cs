@@ -313,18 +313,18 @@ public class MenuPanel : MonoBehaviour
         {
             if (music == 0)
             {
-                Image a = musicBtn.GetComponent<Image>();
-                if (a.sprite != music_off)
+                Image musicImage = musicBtn.GetComponent<Image>();
+                if (musicImage.sprite != music_off)
                 {
-                    a.sprite = music_off;
+                    musicImage.sprite = music_off;
                 }
             }
             else
             {
-                Image b = musicBtn.GetComponent<Image>();
-                if (b.sprite != music_on)
+                Image musicImage = musicBtn.GetComponent<Image>();
+                if (musicImage.sprite != music_on)
                 {
-                    b.sprite = music_on;
+                    musicImage.sprite = music_on;
                 }
             }
             if (language == Language.Chinese)

@@ -108,7 +108,7 @@ public class MyNetwork : MonoBehaviour
         ShowMsg("One client connected to server :" + NetworkServer.connections.Count);
         connectionIdList.Add(netMsg.conn.connectionId);
         //if the number of connections exceeds max connections, game start
-        if(NetworkServer.connections.Count > (int)connections)
+        if(NetworkServer.connections.Count > connections)
         {
             //send broadcast stop first
             SendReceive.instance.mb_StopSendUdpData();
