@@ -212,14 +212,14 @@ public class Manager : MonoBehaviour
             flashTrackList.Clear();
         }
         isGetAdsRelive = false;
-        backBtn.transform.position = new Vector3(4f, createPosy + 4f);
-        menuBtn.transform.position = new Vector3(-4f, createPosy + 4f);
-        restartBtn.transform.position = new Vector3(4f, createPosy + 4f);
-        HelixJumpBallBtn.transform.position = new Vector3(-4f, createPosy + 8f);
-        GalaxyEscapeBtn.transform.position = new Vector3(4f, createPosy + 8f);
-        backBtn.transform.localScale = new Vector3(1f, 1f, 1f);
-        menuBtn.transform.localScale = new Vector3(1f, 1f, 1f);
-        restartBtn.transform.localScale = new Vector3(1f, 1f, 1f);
+        backBtn.transform.position = new Vector3(-startPosx, createPosy + gapPosy_1);
+        menuBtn.transform.position = new Vector3(startPosx, createPosy + gapPosy_1);
+        restartBtn.transform.position = new Vector3(-startPosx, createPosy + gapPosy_1);
+        HelixJumpBallBtn.transform.position = new Vector3(startPosx, createPosy + gapPosy_1 * 2);
+        GalaxyEscapeBtn.transform.position = new Vector3(-startPosx, createPosy + gapPosy_1 * 2);
+        backBtn.transform.localScale = scaleOrginal;
+        menuBtn.transform.localScale = scaleOrginal;
+        restartBtn.transform.localScale = scaleOrginal;
         backBtn.SetActive(false);
         menuBtn.SetActive(false);
         restartBtn.SetActive(false);
@@ -710,9 +710,9 @@ public class Manager : MonoBehaviour
                 restartBtn.transform.DOMoveY(createPosy, 0.3f);
                 HelixJumpBallBtn.transform.DOMoveY(createPosy + gapPosy_1, 0.3f);
                 GalaxyEscapeBtn.transform.DOMoveY(createPosy + gapPosy_1, 0.3f);
-                backBtn.transform.DOScale(new Vector3(1f, 1f, 1f), 0.3f);
-                restartBtn.transform.DOScale(new Vector3(1f, 1f, 1f), 0.3f);
-                menuBtn.transform.DOScale(new Vector3(1f, 1f, 1f), 0.3f).onComplete = () =>
+                backBtn.transform.DOScale(scaleOrginal, 0.3f);
+                restartBtn.transform.DOScale(scaleOrginal, 0.3f);
+                menuBtn.transform.DOScale(scaleOrginal, 0.3f).onComplete = () =>
                 {
                     HelixJumpBallBtn.SetActive(false);
                     GalaxyEscapeBtn.SetActive(false);
