@@ -43,7 +43,7 @@ public class ColorPanel : MonoBehaviour {
         // Stores the resting height so OnBackClick can slide the panel back there before hiding
         // it.
         pos = transform.position.y;
-        transform.DOMoveY(0, 0.3f).SetEase(Ease.InCubic);
+        transform.DOMoveY(0, MenuPanel.tweenTime).SetEase(Ease.InCubic);
     }
 
     //逻辑：初始化 --> 根据本地数据修改字体并判断颜色
@@ -65,10 +65,10 @@ public class ColorPanel : MonoBehaviour {
 
         // The panel is deactivated only after the tween finishes, so the menu appears once the
         // slide-out is complete.
-        transform.DOMoveY(pos, 0.3f).SetEase(Ease.InCubic).onComplete = () =>
+        transform.DOMoveY(pos, MenuPanel.tweenTime).SetEase(Ease.InCubic).onComplete = () =>
         {
             gameObject.SetActive(false);
-            MenuPanel.instance.ShowPanel(0.3f);
+            MenuPanel.instance.ShowPanel(MenuPanel.tweenTime);
         };
     }
 

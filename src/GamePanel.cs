@@ -73,7 +73,7 @@ public class GamePanel : MonoBehaviour {
         sliderRight.localScale = new Vector3(1, 1, 1);
 
         canvasGroup.alpha = 0;
-        canvasGroup.DOFade(1, 0.3f);
+        canvasGroup.DOFade(1, MenuPanel.tweenTime);
 
         guideBtnImage.color = new Color(1, 1, 1, 1);
 
@@ -199,7 +199,7 @@ public class GamePanel : MonoBehaviour {
         MenuPanel.instance.manager.pause = true;
 
         guidePanel.transform.localScale = Vector3.zero;
-        guidePanel.transform.DOScale(new Vector3(1, 1, 1), 0.3f);
+        guidePanel.transform.DOScale(new Vector3(1, 1, 1), MenuPanel.tweenTime);
         guidePanel.SetActive(true);
         // Steps 1 to 4 read the guide texts at languageArray entries 12 to 15.
         guideDes.text = MenuPanel.instance.languageArray[11 + step];

@@ -724,14 +724,14 @@ public class Manager : MonoBehaviour
                 break;
             case "menuBtn":
                 ClearItemContainer();
-                MenuPanel.instance.gamePanel.canvasGroup.DOFade(0f, 0.3f).onComplete = () =>
+                MenuPanel.instance.gamePanel.canvasGroup.DOFade(0f, MenuPanel.tweenTime).onComplete = () =>
                 {
                     menuBtn.SetActive(false);
                     backBtn.SetActive(false);
                     restartBtn.SetActive(false);
                     gameObject.SetActive(false);
                     MenuPanel.instance.gamePanel.gameObject.SetActive(false);
-                    MenuPanel.instance.ShowPanel(0.3f);
+                    MenuPanel.instance.ShowPanel(MenuPanel.tweenTime);
                 };
                 break;
             case "restartBtn":

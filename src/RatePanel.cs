@@ -29,7 +29,7 @@ public class RatePanel : MonoBehaviour
             {
                 MenuPanel.instance.OnRateClick();
             }
-            gameObject.transform.DOScale(0, 0.3f).onComplete = () => { gameObject.SetActive(false); };
+            gameObject.transform.DOScale(0, MenuPanel.tweenTime).onComplete = () => { gameObject.SetActive(false); };
             PlayerPrefs.SetInt("rate", 1);
         });
         star_1.onClick.AddListener(() => { LightUp(true, false, false, false, false); });

@@ -30,7 +30,7 @@ public class RelivePanel : MonoBehaviour
         transform.localScale = Vector3.zero;
         // Scale in over 0.3 s, then run a 5 s linear fill on the relive image. The refuse button
         // shows 1 s after the scale-in ends.
-        transform.DOScale(1, 0.3f).SetEase(Ease.InQuad).onComplete = () =>
+        transform.DOScale(1, MenuPanel.tweenTime).SetEase(Ease.InQuad).onComplete = () =>
         {
             reliveImage.fillAmount = 0;
             reliveImage.DOFillAmount(1, 5).SetEase(Ease.Linear);

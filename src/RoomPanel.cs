@@ -73,7 +73,7 @@ public class RoomPanel : MonoBehaviour
         searchText.text = MenuPanel.instance.languageArray[5];
 
         canvasGroup.alpha = 0;
-        canvasGroup.DOFade(1, 0.3f);
+        canvasGroup.DOFade(1, MenuPanel.tweenTime);
         // Restores the last name used.
         nameInput.text = PlayerPrefs.GetString("hostName");
         waiting.SetActive(false);
@@ -152,7 +152,7 @@ public class RoomPanel : MonoBehaviour
 
     public void HidePanel()
     {
-        canvasGroup.DOFade(0, 0.3f).onComplete = () => { gameObject.SetActive(false); };
+        canvasGroup.DOFade(0, MenuPanel.tweenTime).onComplete = () => { gameObject.SetActive(false); };
     }
 
     /// <summary>

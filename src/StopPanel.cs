@@ -22,7 +22,7 @@ public class StopPanel : MonoBehaviour
     {
         menuBtnCanvasGroup.alpha = 0;
         canvasGroup.alpha = 0;
-        canvasGroup.DOFade(1, 0.3f).onComplete = () => { menuBtnCanvasGroup.DOFade(1, 1); };
+        canvasGroup.DOFade(1, MenuPanel.tweenTime).onComplete = () => { menuBtnCanvasGroup.DOFade(1, 1); };
         // Showing this panel always marks the manager's game as over.
         MenuPanel.instance.manager.gameOver = true;
     }
@@ -55,13 +55,13 @@ public class StopPanel : MonoBehaviour
         MenuPanel.instance.manager.ClearItemContainer();
         // Network closes only after the game panel has faded out over 0.3 s. Then the menu fades
         // in over 0.3 s.
-        MenuPanel.instance.gamePanel.GetComponent<CanvasGroup>().DOFade(0, 0.3f).onComplete = () =>
+        MenuPanel.instance.gamePanel.GetComponent<CanvasGroup>().DOFade(0, MenuPanel.tweenTime).onComplete = () =>
                 {
                     MyNetwork.instance.CloseClient();
                     MyNetwork.instance.CloseServer();
                     gameObject.SetActive(false);
                     MenuPanel.instance.gamePanel.gameObject.SetActive(false);
-                    MenuPanel.instance.ShowPanel(0.3f);
+                    MenuPanel.instance.ShowPanel(MenuPanel.tweenTime);
                 };
     }
 
@@ -69,7 +69,7 @@ public class StopPanel : MonoBehaviour
     {
         MusicManager.instance.PlayOneShot("clickBtn");
         MenuPanel.instance.manager.ClearItemContainer();
-        canvasGroup.DOFade(0, 0.3f).onComplete = () =>
+        canvasGroup.DOFade(0, MenuPanel.tweenTime).onComplete = () =>
         {
             gameObject.SetActive(false);
             MenuPanel.instance.manager.OnEnable();
@@ -79,7 +79,7 @@ public class StopPanel : MonoBehaviour
     void OnBackClick()
     {
         MusicManager.instance.PlayOneShot("clickBtn");
-        canvasGroup.DOFade(0, 0.3f).onComplete = () =>
+        canvasGroup.DOFade(0, MenuPanel.tweenTime).onComplete = () =>
         {
             gameObject.SetActive(false);
             // Resumes the game only after the fade finishes.
